@@ -1,0 +1,27 @@
+using System.IO;
+using Microsoft.Extensions.Configuration;
+
+namespace BlazorApp.Helper
+{
+  public class ParameterHelper
+  {
+    /// <summary>
+    /// Reads Appsettings:Keyvalue; a missing key returns null.
+    /// </summary>
+    public string GetParameter(string Keyvalue)
+    {
+      var configBuilder = GetConfiguration();
+      return configBuilder.GetSection("Appsettings").GetSection(Keyvalue).Value;
+    }
+    public IConfigurationRoot GetConfiguration()
+    {
+      // The file is optional, so a missing appsettings.json yields empty settings and no error. It
+      // is read again on each call.
+      var builder = new ConfigurationBuilder()
+      .SetBasePath(Directory.GetCurrentDirectory()).AddJsonFile("appsettings.json", true, true);
+      return builder.Build();
+    }
+
+
+  }
+}

@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace BlazorApp.Models
+{
+  /// <summary>
+  /// One navigation entry; Children nests submenus to any depth.
+  /// </summary>
+  public class MenuItem
+  {
+    public string Name { get; set; }
+    public string Icon { get; set; }
+    public string Path { get; set; }
+    public string Title { get; set; }
+    public string Description { get; set; }
+    public bool Expanded { get; set; }
+    public IEnumerable<MenuItem> Children { get; set; }
+    public IEnumerable<string> Tags { get; set; }
+  }
+}
