@@ -306,12 +306,9 @@ namespace BlazorApp.Pages.Admin.Beruf
 
             if (ContinuePaging)
             {
-               // On the last page i is reset to 0 so the next GoToPage jumps back to page 1. The
-               // loop then runs again, so an ID that is never found keeps it going without end.
-               if (!(i < PageCount))
-                  i = 0;
-
-               await Grid.GoToPage(i + 1);
+               // One pass over the pages: the search ends on the last page when nothing matched.
+               if (i < PageCount)
+                  await Grid.GoToPage(i + 1);
             }
             else
             {

@@ -184,7 +184,7 @@ namespace BlazorApp.Pages.Admin.User
         {
             if (Args.RequestType == Syncfusion.Blazor.Grids.Action.Save)
             {
-                if (Args.Action == "add")
+                if (Args.Action == "Add")
                 {
 
                     BWPMModels.User user = Args.Data;
