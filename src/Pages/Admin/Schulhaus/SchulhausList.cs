@@ -42,7 +42,7 @@ namespace BlazorApp.Pages.Admin.Schulhaus
 
             builder.OpenComponent<SfGrid<BWPMModels.Schulhaus>>(8);
             builder.AddAttribute(9, "DataSource", Schulhauss);
-            builder.AddAttribute(10, "Toolbar", new List<string>() { "Add", "Edit", "Update", "Cancel" });
+            builder.AddAttribute(10, "Toolbar", new List<string>() { "Add", "Edit", "Delete", "Update", "Cancel" });
             builder.AddAttribute(11, "Height", "315");
             builder.AddAttribute(12, "AllowPaging", true);
             builder.AddAttribute(13, "AllowSorting", true);
