@@ -1,0 +1,18 @@
+using System;
+
+namespace BWPMModels
+{
+  /// <summary>
+  /// One row of the REST resource "user"; usertype 0 is an administrator, 1 a plain user.
+  /// </summary>
+  public class User
+  {
+    public int ID { get; set; }
+    public int usertype { get; set; }
+    public string username { get; set; }
+    public string passwort { get; set; }
+    public string email { get; set; }
+    public DateTime mutiert_am { get; set; }
+    public bool aktiv { get; set; }
+  }
+}
