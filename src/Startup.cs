@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using BlazorApp.Data;
 using BlazorApp.Helper;
@@ -70,7 +71,7 @@ namespace BlazorApp
     /// Creates the database when missing, the roles the menu checks, and the administrator from
     /// settings, since nothing in the app can make one.
     /// </summary>
-    private async Task InitializeIdentity(System.IServiceProvider services)
+    private async Task InitializeIdentity(IServiceProvider services)
     {
       using var scope = services.CreateScope();
       scope.ServiceProvider.GetRequiredService<ApplicationDbContext>().Database.EnsureCreated();

@@ -429,7 +429,9 @@ namespace Syncfusion.Blazor.Grids
         builder.AddAttribute(53, "class", "e-pagesizes");
         builder.AddAttribute(54, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e =>
         {
+#pragma warning disable BL0005 // the grid owns its page settings and sets the chosen size on them
           PageSettings.PageSize = int.Parse(e.Value.ToString(), CultureInfo.InvariantCulture);
+#pragma warning restore BL0005
           currentPage = 1;
         }));
         foreach (var size in PageSizeChoices)
@@ -453,8 +455,9 @@ namespace Syncfusion.Blazor.Grids
       builder.OpenElement(70, "button");
       builder.AddAttribute(71, "type", "button");
       builder.AddAttribute(72, "class", current ? "e-link e-currentitem" : "e-link");
-      builder.AddAttribute(73, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => GoToPage(page)));
-      builder.AddContent(74, text);
+      builder.AddAttribute(73, "style", current ? "font-weight:bold" : null);
+      builder.AddAttribute(74, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => GoToPage(page)));
+      builder.AddContent(75, text);
       builder.CloseElement();
     }
 
