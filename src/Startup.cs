@@ -17,7 +17,7 @@ namespace BlazorApp
 {
   public class Startup
   {
-    public static readonly string[] Roles = { "Administrators", "Firma", "Lehrer" };
+    private static readonly string[] Roles = { "Administrators", "Firma", "Lehrer" };
 
     public Startup(IConfiguration configuration)
     {

@@ -1,5 +1,8 @@
+using System.Linq;
 using System.Threading.Tasks;
+using Bunit;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Components;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -29,5 +32,14 @@ namespace BlazorApp.Tests
   [CollectionDefinition("api")]
   public class ApiCollection : ICollectionFixture<ApiFixture>
   {
+  }
+
+  public static class PageButtons
+  {
+    /// <summary>Clicks the page's button with that text: a grid toolbar or dialog button, or Navigate.</summary>
+    public static void Click<T>(IRenderedComponent<T> page, string text) where T : IComponent
+    {
+      page.FindAll("button").First(b => b.TextContent == text).Click();
+    }
   }
 }

@@ -26,11 +26,6 @@ namespace BlazorApp.Tests
       JSInterop.Setup<string>("sessionStorage.getItem", "UserID").SetResult("\"" + userId + "\"");
     }
 
-    private static void Click(IRenderedComponent<BerufListe> page, string text)
-    {
-      page.FindAll("button").First(b => b.TextContent == text).Click();
-    }
-
     [Fact]
     public void KeepsTheFirstClaimAsSessionUser()
     {
@@ -49,10 +44,10 @@ namespace BlazorApp.Tests
       page.Find("select.e-pagesizes").Change("5");
       page.FindAll("th").First(th => th.TextContent == "ID").Click();
 
-      Click(page, "Add");
+      PageButtons.Click(page, "Add");
       page.Find("#edit-bezeichnung").Change("Gärtner/in EFZ");
       page.Find("#edit-lehrjahre").Change("3");
-      Click(page, "Update");
+      PageButtons.Click(page, "Update");
 
       var stored = BerufController.GetAllData().Single(b => b.bezeichnung == "Gärtner/in EFZ");
       Assert.Equal("beruf-add", stored.mutierer);
@@ -71,10 +66,10 @@ namespace BlazorApp.Tests
       var page = Render<BerufListe>();
       page.FindAll("tr.e-row").First(tr => tr.QuerySelector("td").TextContent == "3").Click();
 
-      Click(page, "Edit");
+      PageButtons.Click(page, "Edit");
       Assert.True(page.Find("#edit-ID").HasAttribute("readonly"));
       page.Find("#edit-beschreibung").Change("Gebäudeautomation");
-      Click(page, "Update");
+      PageButtons.Click(page, "Update");
 
       var stored = BerufController.GetAllData().Single(b => b.ID == 3);
       Assert.Equal("Gebäudeautomation", stored.beschreibung);
@@ -89,7 +84,7 @@ namespace BlazorApp.Tests
       var page = Render<BerufListe>();
 
       // Before the mend this click never returned; the test command's hang timeout reports it.
-      Click(page, "Navigate");
+      PageButtons.Click(page, "Navigate");
 
       Assert.Empty(page.FindAll("tr.e-selected"));
     }

@@ -23,11 +23,6 @@ namespace BlazorApp.Tests
       auth.SetAuthorized("admin@bwpm.local");
     }
 
-    private static void Click(IRenderedComponent<SchulhausList> page, string text)
-    {
-      page.FindAll("button").First(b => b.TextContent == text).Click();
-    }
-
     [Fact]
     public void OnlyAdministratorsSeeTheGrid()
     {
@@ -47,10 +42,10 @@ namespace BlazorApp.Tests
       auth.SetRoles("Administrators");
       var page = Render<SchulhausList>();
 
-      Click(page, "Add");
+      PageButtons.Click(page, "Add");
       page.Find("#edit-bezeichnung").Change("Schulhaus West");
       page.Find("#edit-ort").Change("Basel");
-      Click(page, "Update");
+      PageButtons.Click(page, "Update");
 
       var stored = SchulhausController.GetAllData().Single(s => s.bezeichnung == "Schulhaus West");
       Assert.True(stored.aktiv);
@@ -66,7 +61,7 @@ namespace BlazorApp.Tests
       var row = page.FindAll("tr.e-row").First(tr => tr.TextContent.Contains("Schulhaus Süd"));
       row.QuerySelector("input.e-checkselect").Change(true);
 
-      Click(page, "Delete");
+      PageButtons.Click(page, "Delete");
 
       var stored = SchulhausController.GetAllData().Single(s => s.ID == 3);
       Assert.False(stored.aktiv);

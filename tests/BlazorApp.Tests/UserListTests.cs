@@ -22,11 +22,6 @@ namespace BlazorApp.Tests
       auth.SetAuthorized("admin@bwpm.local");
     }
 
-    private static void Click(IRenderedComponent<UserList> page, string text)
-    {
-      page.FindAll("button").First(b => b.TextContent == text).Click();
-    }
-
     private static AngleSharp.Dom.IElement Row(IRenderedComponent<UserList> page, string id)
     {
       return page.FindAll("tr.e-row").First(tr => tr.QuerySelectorAll("td")[1].TextContent == id);
@@ -60,10 +55,10 @@ namespace BlazorApp.Tests
       var page = Render<UserList>();
       Row(page, "2").QuerySelector("input.e-checkselect").Change(true);
 
-      Click(page, "Edit");
+      PageButtons.Click(page, "Edit");
       page.Find("#edit-email").Change("chef@bwpm.local");
       page.Find("#edit-usertype").Change("0");
-      Click(page, "Update");
+      PageButtons.Click(page, "Update");
 
       var stored = UserController.GetAllData().Single(u => u.ID == 2);
       Assert.Equal("chef@bwpm.local", stored.email);
@@ -77,10 +72,10 @@ namespace BlazorApp.Tests
       auth.SetRoles("Administrators");
       var page = Render<UserList>();
 
-      Click(page, "Add");
+      PageButtons.Click(page, "Add");
       page.Find("#edit-ID").Change("3");
       page.Find("#edit-username").Change("neu");
-      Click(page, "Update");
+      PageButtons.Click(page, "Update");
 
       Assert.Equal("firma", UserController.GetAllData().Single(u => u.ID == 3).username);
       Assert.Equal(4, page.FindAll("tr.e-row").Count);
