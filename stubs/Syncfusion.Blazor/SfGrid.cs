@@ -64,7 +64,7 @@ namespace Syncfusion.Blazor.Grids
       rows = DataSource is IList<TValue> list && !list.IsReadOnly ? list : (DataSource ?? Enumerable.Empty<TValue>()).ToList();
       var primaryKey = PrimaryKey();
       selected = primaryKey == null ? new List<TValue>() : selected.Select(row => FindByKey(Value(row, primaryKey))).Where(row => row != null).ToList();
-      currentPage = Math.Min(currentPage, PageTotal());
+      currentPage = Math.Min(currentPage, PageTotal(Filtered().Count));
       dataBoundPending = true;
     }
 
@@ -84,7 +84,7 @@ namespace Syncfusion.Blazor.Grids
 
     public Task GoToPage(int page)
     {
-      currentPage = Math.Max(1, Math.Min(page, PageTotal()));
+      currentPage = Math.Max(1, Math.Min(page, PageTotal(Filtered().Count)));
       StateHasChanged();
       return Task.CompletedTask;
     }
@@ -112,7 +112,7 @@ namespace Syncfusion.Blazor.Grids
 
     private int PageSize => AllowPaging ? PageSettings.PageSize : int.MaxValue;
 
-    private int PageTotal() => AllowPaging ? Math.Max(1, (Filtered().Count + PageSize - 1) / PageSize) : 1;
+    private int PageTotal(int count) => AllowPaging ? Math.Max(1, (count + PageSize - 1) / PageSize) : 1;
 
     private List<TValue> Filtered()
     {
@@ -129,9 +129,10 @@ namespace Syncfusion.Blazor.Grids
       return result.ToList();
     }
 
-    private List<TValue> CurrentView()
+    private List<TValue> CurrentView() => PageOf(Filtered());
+
+    private List<TValue> PageOf(List<TValue> all)
     {
-      var all = Filtered();
       return AllowPaging ? all.Skip((currentPage - 1) * PageSize).Take(PageSize).ToList() : all;
     }
 
@@ -324,6 +325,7 @@ namespace Syncfusion.Blazor.Grids
         builder.CloseElement();
       }
 
+      var all = Filtered();
       builder.OpenElement(12, "div");
       builder.AddAttribute(13, "class", "e-gridcontent");
       builder.AddAttribute(14, "style", Height == null ? null : $"height:{Pixels(Height)};overflow:auto");
@@ -363,7 +365,7 @@ namespace Syncfusion.Blazor.Grids
       builder.CloseElement();
 
       builder.OpenElement(31, "tbody");
-      foreach (var row in CurrentView())
+      foreach (var row in PageOf(all))
       {
         var isSelected = selected.Contains(row);
         builder.OpenElement(32, "tr");
@@ -404,14 +406,14 @@ namespace Syncfusion.Blazor.Grids
       builder.CloseElement();
       builder.CloseElement();
 
-      if (AllowPaging) BuildPager(builder);
+      if (AllowPaging) BuildPager(builder, all.Count);
       if (editing) BuildDialog(builder);
       builder.CloseElement();
     }
 
-    private void BuildPager(RenderTreeBuilder builder)
+    private void BuildPager(RenderTreeBuilder builder, int count)
     {
-      var total = PageTotal();
+      var total = PageTotal(count);
       var first = (currentPage - 1) / PageSettings.PageCount * PageSettings.PageCount + 1;
       builder.OpenElement(50, "div");
       builder.AddAttribute(51, "class", "e-pager");
@@ -445,7 +447,7 @@ namespace Syncfusion.Blazor.Grids
         builder.CloseElement();
       }
       builder.OpenElement(59, "span");
-      builder.AddContent(60, $" {currentPage} of {total} pages ({Filtered().Count} items)");
+      builder.AddContent(60, $" {currentPage} of {total} pages ({count} items)");
       builder.CloseElement();
       builder.CloseElement();
     }
