@@ -1,8 +1,11 @@
 using System.Linq;
 using System.Threading.Tasks;
+using Blazored.SessionStorage;
 using Bunit;
+using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -34,10 +37,29 @@ namespace BlazorApp.Tests
   {
   }
 
-  public static class PageButtons
+  /// <summary>
+  /// A list page's test context: session storage over bUnit's JS interop, and a signed-in user.
+  /// </summary>
+  public abstract class ListPageTest : BunitContext
   {
+    protected readonly BunitAuthorizationContext auth;
+
+    protected ListPageTest(string userName)
+    {
+      JSInterop.Mode = JSRuntimeMode.Loose;
+      Services.AddBlazoredSessionStorage();
+      auth = AddAuthorization();
+      auth.SetAuthorized(userName);
+    }
+
+    /// <summary>The UserID the session already holds when the page renders.</summary>
+    protected void StoredUser(string userId)
+    {
+      JSInterop.Setup<string>("sessionStorage.getItem", "UserID").SetResult("\"" + userId + "\"");
+    }
+
     /// <summary>Clicks the page's button with that text: a grid toolbar or dialog button, or Navigate.</summary>
-    public static void Click<T>(IRenderedComponent<T> page, string text) where T : IComponent
+    protected static void Click<T>(IRenderedComponent<T> page, string text) where T : IComponent
     {
       page.FindAll("button").First(b => b.TextContent == text).Click();
     }

@@ -2,28 +2,18 @@ using System;
 using System.Linq;
 using BlazorApp.Controller;
 using BlazorApp.Pages.Admin.Beruf;
-using Blazored.SessionStorage;
 using Bunit;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace BlazorApp.Tests
 {
   [Collection("api")]
-  public class BerufListTests : BunitContext
+  public class BerufListTests : ListPageTest
   {
     public BerufListTests()
+      : base("firma@example.com")
     {
-      JSInterop.Mode = JSRuntimeMode.Loose;
-      Services.AddBlazoredSessionStorage();
-      var auth = AddAuthorization();
-      auth.SetAuthorized("firma@example.com");
       auth.SetRoles("Firma");
-    }
-
-    private void StoredUser(string userId)
-    {
-      JSInterop.Setup<string>("sessionStorage.getItem", "UserID").SetResult("\"" + userId + "\"");
     }
 
     [Fact]
@@ -44,10 +34,10 @@ namespace BlazorApp.Tests
       page.Find("select.e-pagesizes").Change("5");
       page.FindAll("th").First(th => th.TextContent == "ID").Click();
 
-      PageButtons.Click(page, "Add");
+      Click(page, "Add");
       page.Find("#edit-bezeichnung").Change("Gärtner/in EFZ");
       page.Find("#edit-lehrjahre").Change("3");
-      PageButtons.Click(page, "Update");
+      Click(page, "Update");
 
       var stored = BerufController.GetAllData().Single(b => b.bezeichnung == "Gärtner/in EFZ");
       Assert.Equal("beruf-add", stored.mutierer);
@@ -66,10 +56,10 @@ namespace BlazorApp.Tests
       var page = Render<BerufListe>();
       page.FindAll("tr.e-row").First(tr => tr.QuerySelector("td").TextContent == "3").Click();
 
-      PageButtons.Click(page, "Edit");
+      Click(page, "Edit");
       Assert.True(page.Find("#edit-ID").HasAttribute("readonly"));
       page.Find("#edit-beschreibung").Change("Gebäudeautomation");
-      PageButtons.Click(page, "Update");
+      Click(page, "Update");
 
       var stored = BerufController.GetAllData().Single(b => b.ID == 3);
       Assert.Equal("Gebäudeautomation", stored.beschreibung);
@@ -84,7 +74,7 @@ namespace BlazorApp.Tests
       var page = Render<BerufListe>();
 
       // Before the mend this click never returned; the test command's hang timeout reports it.
-      PageButtons.Click(page, "Navigate");
+      Click(page, "Navigate");
 
       Assert.Empty(page.FindAll("tr.e-selected"));
     }

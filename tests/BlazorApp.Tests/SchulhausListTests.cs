@@ -1,26 +1,18 @@
 using System.Linq;
 using BlazorApp.Controller;
 using BlazorApp.Pages.Admin.Schulhaus;
-using Blazored.SessionStorage;
 using Bunit;
-using Bunit.TestDoubles;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace BlazorApp.Tests
 {
   [Collection("api")]
-  public class SchulhausListTests : BunitContext
+  public class SchulhausListTests : ListPageTest
   {
-    private readonly BunitAuthorizationContext auth;
-
     public SchulhausListTests()
+      : base("admin@bwpm.local")
     {
-      JSInterop.Mode = JSRuntimeMode.Loose;
-      JSInterop.Setup<string>("sessionStorage.getItem", "UserID").SetResult("\"schulhaus-admin\"");
-      Services.AddBlazoredSessionStorage();
-      auth = AddAuthorization();
-      auth.SetAuthorized("admin@bwpm.local");
+      StoredUser("schulhaus-admin");
     }
 
     [Fact]
@@ -42,10 +34,10 @@ namespace BlazorApp.Tests
       auth.SetRoles("Administrators");
       var page = Render<SchulhausList>();
 
-      PageButtons.Click(page, "Add");
+      Click(page, "Add");
       page.Find("#edit-bezeichnung").Change("Schulhaus West");
       page.Find("#edit-ort").Change("Basel");
-      PageButtons.Click(page, "Update");
+      Click(page, "Update");
 
       var stored = SchulhausController.GetAllData().Single(s => s.bezeichnung == "Schulhaus West");
       Assert.True(stored.aktiv);
@@ -61,7 +53,7 @@ namespace BlazorApp.Tests
       var row = page.FindAll("tr.e-row").First(tr => tr.TextContent.Contains("Schulhaus Süd"));
       row.QuerySelector("input.e-checkselect").Change(true);
 
-      PageButtons.Click(page, "Delete");
+      Click(page, "Delete");
 
       var stored = SchulhausController.GetAllData().Single(s => s.ID == 3);
       Assert.False(stored.aktiv);

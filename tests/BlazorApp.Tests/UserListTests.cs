@@ -1,25 +1,17 @@
 using System.Linq;
 using BlazorApp.Controller;
 using BlazorApp.Pages.Admin.User;
-using Blazored.SessionStorage;
 using Bunit;
-using Bunit.TestDoubles;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace BlazorApp.Tests
 {
   [Collection("api")]
-  public class UserListTests : BunitContext
+  public class UserListTests : ListPageTest
   {
-    private readonly BunitAuthorizationContext auth;
-
     public UserListTests()
+      : base("admin@bwpm.local")
     {
-      JSInterop.Mode = JSRuntimeMode.Loose;
-      Services.AddBlazoredSessionStorage();
-      auth = AddAuthorization();
-      auth.SetAuthorized("admin@bwpm.local");
     }
 
     private static AngleSharp.Dom.IElement Row(IRenderedComponent<UserList> page, string id)
@@ -55,10 +47,10 @@ namespace BlazorApp.Tests
       var page = Render<UserList>();
       Row(page, "2").QuerySelector("input.e-checkselect").Change(true);
 
-      PageButtons.Click(page, "Edit");
+      Click(page, "Edit");
       page.Find("#edit-email").Change("chef@bwpm.local");
       page.Find("#edit-usertype").Change("0");
-      PageButtons.Click(page, "Update");
+      Click(page, "Update");
 
       var stored = UserController.GetAllData().Single(u => u.ID == 2);
       Assert.Equal("chef@bwpm.local", stored.email);
@@ -72,10 +64,10 @@ namespace BlazorApp.Tests
       auth.SetRoles("Administrators");
       var page = Render<UserList>();
 
-      PageButtons.Click(page, "Add");
+      Click(page, "Add");
       page.Find("#edit-ID").Change("3");
       page.Find("#edit-username").Change("neu");
-      PageButtons.Click(page, "Update");
+      Click(page, "Update");
 
       Assert.Equal("firma", UserController.GetAllData().Single(u => u.ID == 3).username);
       Assert.Equal(4, page.FindAll("tr.e-row").Count);
