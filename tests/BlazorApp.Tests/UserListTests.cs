@@ -38,6 +38,7 @@ namespace BlazorApp.Tests
       Assert.Contains("displayed only if the user is Authorized", page.Markup);
       Assert.Equal("Admin", Row(page, "1").QuerySelectorAll("td")[2].TextContent);
       Assert.Equal("User", Row(page, "3").QuerySelectorAll("td")[2].TextContent);
+      Assert.DoesNotContain(page.FindAll("th"), th => th.TextContent == "Passwort");
     }
 
     [Fact]
@@ -55,6 +56,21 @@ namespace BlazorApp.Tests
       var stored = UserController.GetAllData().Single(u => u.ID == 2);
       Assert.Equal("chef@bwpm.local", stored.email);
       Assert.Equal(0, stored.usertype);
+      Assert.Equal(System.DateTime.Today, stored.mutiert_am.Date);
+    }
+
+    [Fact]
+    public void DeleteStoresAktivFalse()
+    {
+      auth.SetRoles("Administrators");
+      var page = Render<UserList>();
+      Row(page, "1").QuerySelector("input.e-checkselect").Change(true);
+
+      Click(page, "Delete");
+
+      var stored = UserController.GetAllData().Single(u => u.ID == 1);
+      Assert.False(stored.aktiv);
+      Assert.Equal("admin", stored.passwort);
       Assert.Equal(System.DateTime.Today, stored.mutiert_am.Date);
     }
 

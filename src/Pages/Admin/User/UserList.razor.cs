@@ -151,7 +151,7 @@ namespace BlazorApp.Pages.Admin.User
             builder.OpenComponent<GridColumn>(22);
             builder.AddAttribute(23, "Field", "passwort");
             builder.AddAttribute(24, "HeaderText", "Passwort");
-            builder.AddAttribute(25, "Visible", true);
+            builder.AddAttribute(25, "Visible", false);
             builder.AddAttribute(26, "Width", "60");
             builder.CloseComponent();
 
@@ -180,7 +180,7 @@ namespace BlazorApp.Pages.Admin.User
             builder.CloseComponent();
         }
 
-        private void OnBeginHandler(Syncfusion.Blazor.Grids.ActionEventArgs<BWPMModels.User> Args)
+        private async Task OnBeginHandler(Syncfusion.Blazor.Grids.ActionEventArgs<BWPMModels.User> Args)
         {
             if (Args.RequestType == Syncfusion.Blazor.Grids.Action.Save)
             {
@@ -197,7 +197,7 @@ namespace BlazorApp.Pages.Admin.User
 
 
                     string user = "";
-                    user = sessionStorage.GetItemAsync<string>("UserID").ToString();
+                    user = await sessionStorage.GetItemAsync<string>("UserID");
 
                     Args.Data.mutiert_am = DateTime.Now;
                     UserController.savedata(Args.Data);
@@ -206,11 +206,19 @@ namespace BlazorApp.Pages.Admin.User
 
                     if (user == null)
                     {
-                        sessionStorage.SetItemAsync("UserID", "Alex");
+                        await sessionStorage.SetItemAsync("UserID", "Alex");
 
                     }
 
                 }
+            }
+            // A delete is kept as a soft delete, as on the Schulhaus page: aktiv is set to false
+            // and the row is written through savedata.
+            if (Args.RequestType == Syncfusion.Blazor.Grids.Action.Delete)
+            {
+                Args.Data.mutiert_am = DateTime.Now;
+                Args.Data.aktiv = false;
+                UserController.savedata(Args.Data);
             }
         }
         protected override async System.Threading.Tasks.Task OnAfterRenderAsync(bool firstRender)
