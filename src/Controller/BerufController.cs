@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using BlazorApp.Helper;
 using Newtonsoft.Json;
 using System.Linq;
+using System.Net.Http;
 using BWPMModels;
 
 namespace BlazorApp.Controller
@@ -25,13 +26,16 @@ namespace BlazorApp.Controller
       ClientHelper.CallService("Beruf", Berufdata.ID.ToString(), "PUT", Berufdata);
     }
     /// <summary>
-    /// The POST result is not read; the new ID is taken from a fresh GET of all rows.
+    /// A POST the server rejects throws with its status; the new ID is taken from a fresh GET of
+    /// all rows.
     /// </summary>
     public static int InsertData(Beruf Berufdata)
     {
 
       HttpClientHelper ClientHelper = new HttpClientHelper();
       ClientHelper.CallService("Beruf", "", "POST", Berufdata);
+      if (!ClientHelper.Results.resultstatus)
+        throw new HttpRequestException("POST Beruf: " + ClientHelper.Results.resultstatuscode);
       List<Beruf> Berufs = new List<Beruf>();
       Berufs = GetLast(Berufdata);
       // First() throws if no row carries this mutierer.

@@ -38,8 +38,8 @@ namespace BlazorApp.Helper
     /// </summary>
     public void CallService(string api, string key, string fnkt, object daten)
     {
-        // A new HttpClient is created for every call.
-        HttpClient client = new HttpClient();
+        // A new HttpClient is created for every call and disposed when the call returns.
+        using HttpClient client = new HttpClient();
         client.BaseAddress = new Uri(uri);
         client.DefaultRequestHeaders.Add("ApiKey", apikey);
 
@@ -51,9 +51,10 @@ namespace BlazorApp.Helper
           var ResponsTask = client.GetAsync(api);
           ResponsTask.Wait();
           HttpResponseMessage Responsmsg = ResponsTask.Result;
-          // Only GET sets resultstatus and daten. This shows the task finished, not that the
-          // response status was a success.
-          Results.resultstatus=ResponsTask.IsCompletedSuccessfully;
+          // GET and POST set resultstatus: whether the response status was a success. Only GET
+          // sets daten.
+          Results.resultstatus=Responsmsg.IsSuccessStatusCode;
+          Results.resultstatuscode = Responsmsg.StatusCode.ToString();
           if (Responsmsg.IsSuccessStatusCode)
           {
             var result = Responsmsg.Content.ReadAsStringAsync();
@@ -70,7 +71,9 @@ namespace BlazorApp.Helper
 
         case "POST":
           // POST never appends key; the target is always the bare api path.
-          Results.resultstatuscode = client.PostAsJsonAsync(api, daten).Result.StatusCode.ToString();
+          var ResponsPost = client.PostAsJsonAsync(api, daten).Result;
+          Results.resultstatus = ResponsPost.IsSuccessStatusCode;
+          Results.resultstatuscode = ResponsPost.StatusCode.ToString();
           break;
 
         case "DELETE":

@@ -16,9 +16,9 @@ namespace BlazorApp.Helper
     public IConfigurationRoot GetConfiguration()
     {
       // The file is optional, so a missing appsettings.json yields empty settings and no error. It
-      // is read again on each call.
+      // is read again on each call, so it is not watched for changes.
       var builder = new ConfigurationBuilder()
-      .SetBasePath(Directory.GetCurrentDirectory()).AddJsonFile("appsettings.json", true, true);
+      .SetBasePath(Directory.GetCurrentDirectory()).AddJsonFile("appsettings.json", true, false);
       return builder.Build();
     }
 

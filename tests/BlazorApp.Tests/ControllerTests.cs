@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using BlazorApp.Controller;
+using BlazorApp.Helper;
 using BWPMModels;
 using Xunit;
 
@@ -28,6 +30,20 @@ namespace BlazorApp.Tests
       Assert.NotEqual(olderId, newerId);
       Assert.Equal("newer", BerufController.GetAllData().Single(b => b.ID == newerId).bezeichnung);
       Assert.Equal(newerId, BerufController.GetLast(older).Single().ID);
+    }
+
+    [Fact]
+    public void ReadingSettingsLeavesNoFileWatcherBehind()
+    {
+      int Watchers() => new DirectoryInfo("/proc/self/fd").GetFileSystemInfos().Count(fd => fd.LinkTarget == "anon_inode:inotify");
+      var before = Watchers();
+
+      for (int i = 0; i < 5; i++)
+      {
+        Assert.Equal("http://localhost:5001/api/", new ParameterHelper().GetParameter("API"));
+      }
+
+      Assert.Equal(before, Watchers());
     }
 
     [Fact]
