@@ -26,19 +26,19 @@ namespace BlazorApp.Helper
       this.password = password;
     }
     /// <summary>
-    /// A new SmtpClient is built for every message. The body is sent as HTML without change.
+    /// A new SmtpClient is built for every message and disposed with it once sent. The body is
+    /// sent as HTML without change.
     /// </summary>
-    public Task SendEmailAsync(string email, string subject, string htmlMessage)
+    public async Task SendEmailAsync(string email, string subject, string htmlMessage)
     {
-      var client = new SmtpClient(host, port)
+      using var client = new SmtpClient(host, port)
       {
         Credentials = new NetworkCredential(userName, password),
         EnableSsl = enableSSL,
 
       };
-      return client.SendMailAsync(
-          new MailMessage(userName, email, subject, htmlMessage) { IsBodyHtml = true }
-      );
+      using var message = new MailMessage(userName, email, subject, htmlMessage) { IsBodyHtml = true };
+      await client.SendMailAsync(message);
     }
   }
 }

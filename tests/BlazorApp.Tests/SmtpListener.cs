@@ -41,7 +41,7 @@ namespace BlazorApp.Tests
       var mail = new StringBuilder();
       await writer.WriteLineAsync("220 localhost");
       string line;
-      // The sender keeps its connection open after the mail, so the session ends with the data.
+      // The session ends with the data; nothing the sender writes after it is read.
       while ((line = await reader.ReadLineAsync()) != null)
       {
         var command = line.ToUpperInvariant();
