@@ -188,10 +188,11 @@ namespace BlazorApp.Shared
                         RenderMenu(viewBuilder, AdminMenu);
                         RenderMenuLink(viewBuilder, "Abmelden", "/identity/account/logout");
                     }));
-                    // This branch shows to anyone not in "Administrators", including users in
-                    // "Firma". Such users therefore also see these links beside the company menu.
+                    // This branch shows to anyone not in "Administrators"; users in "Firma" have
+                    // the company menu above instead of these links.
                     menuBuilder.AddAttribute(50, "NotAuthorized", (RenderFragment<AuthenticationState>)(context => viewBuilder =>
                     {
+                        if (context.User.IsInRole("Firma")) return;
                         RenderMenuLink(viewBuilder, "Anmelden", "/identity/account/login");
                         RenderMenuLink(viewBuilder, "Registrierung Firma", "/identity/account/registercompany");
                         RenderMenuLink(viewBuilder, "Registrierung Lehrer", "/identity/account/registerteacher");

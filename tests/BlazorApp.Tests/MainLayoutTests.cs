@@ -32,7 +32,7 @@ namespace BlazorApp.Tests
 
     [Theory]
     [InlineData(null, new[] { "Anmelden", "Registrierung Firma", "Registrierung Lehrer" })]
-    [InlineData("Firma", new[] { "Beruf", "Abmelden", "Anmelden", "Registrierung Firma", "Registrierung Lehrer" })]
+    [InlineData("Firma", new[] { "Beruf", "Abmelden" })]
     [InlineData("Administrators", new[] { "Beruf", "Schulhaus", "Benutzer", "Abmelden" })]
     public void MenuFollowsTheRole(string role, string[] expected)
     {
