@@ -36,8 +36,7 @@ namespace BlazorApp.Controller
       ClientHelper.CallService("Beruf", "", "POST", Berufdata);
       if (!ClientHelper.Results.resultstatus)
         throw new HttpRequestException("POST Beruf: " + ClientHelper.Results.resultstatuscode);
-      List<Beruf> Berufs = new List<Beruf>();
-      Berufs = GetLast(Berufdata);
+      List<Beruf> Berufs = GetLast(Berufdata);
       // First() throws if no row carries this mutierer.
       return Berufs.First().ID;
     }

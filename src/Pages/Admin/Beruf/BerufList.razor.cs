@@ -49,7 +49,7 @@ namespace BlazorApp.Pages.Admin.Beruf
          builder.OpenComponent<SfButton>(1);
          // The toolbar button reruns the search for the row whose ID is held in Value and moves
          // the grid to its page.
-         builder.AddAttribute(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<Task>(DataHandler)));
+         builder.AddAttribute(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, DataHandler));
          builder.AddAttribute(3, "Content", "Navigate");
          builder.CloseComponent();
          builder.OpenElement(4, "div");
@@ -265,10 +265,9 @@ namespace BlazorApp.Pages.Admin.Beruf
             if (Args.RequestType == Syncfusion.Blazor.Grids.Action.Save)
             {
                 await Grid.SetRowData(Args.Data.ID, Args.Data);
-                double xx = 0;
                 Value = Args.Data.ID;
-                xx = await DataHandler();
-                await Grid.SelectRow(xx);
+                double rowIndex = await DataHandler();
+                await Grid.SelectRow(rowIndex);
             }
 
       }
