@@ -186,18 +186,14 @@ namespace BlazorApp.Pages.Admin.User
             {
                 if (Args.Action == "Add")
                 {
-
-                    BWPMModels.User user = Args.Data;
-
-
+                    // There is no insert for users, so an added row is not saved.
                 }
                 else
 
                 {
 
 
-                    string user = "";
-                    user = await sessionStorage.GetItemAsync<string>("UserID");
+                    string user = await sessionStorage.GetItemAsync<string>("UserID");
 
                     Args.Data.mutiert_am = DateTime.Now;
                     UserController.savedata(Args.Data);
@@ -221,18 +217,17 @@ namespace BlazorApp.Pages.Admin.User
                 UserController.savedata(Args.Data);
             }
         }
-        protected override async System.Threading.Tasks.Task OnAfterRenderAsync(bool firstRender)
+        protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            string userid = "";
-            userid = await sessionStorage.GetItemAsync<string>("UserID");
+            string userid = await sessionStorage.GetItemAsync<string>("UserID");
 
             if (userid ==null )
             {
                 var authState = await authenticationStateTask;
 
                 var userId = authState.User.Claims.FirstOrDefault()?.Value;
-                ClaimsPrincipal user2 = authState.User;
-                if (user2.Identity.IsAuthenticated)
+                ClaimsPrincipal user = authState.User;
+                if (user.Identity.IsAuthenticated)
                 {
 
                     await sessionStorage.SetItemAsync("UserID", userId);
