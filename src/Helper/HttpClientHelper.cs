@@ -78,8 +78,8 @@ namespace BlazorApp.Helper
 
         case "DELETE":
           if (key != "") api += "/" + key;
-          var result2 = client.DeleteAsync(api).Result;
-          Results.resultstatuscode = result2.StatusCode.ToString();
+          var ResponsDelete = client.DeleteAsync(api).Result;
+          Results.resultstatuscode = ResponsDelete.StatusCode.ToString();
           break;
 
                     

@@ -10,8 +10,8 @@ namespace BlazorApp.Helper
     /// </summary>
     public string GetParameter(string Keyvalue)
     {
-      var configBuilder = GetConfiguration();
-      return configBuilder.GetSection("Appsettings").GetSection(Keyvalue).Value;
+      var configuration = GetConfiguration();
+      return configuration.GetSection("Appsettings").GetSection(Keyvalue).Value;
     }
     public IConfigurationRoot GetConfiguration()
     {

@@ -15,7 +15,7 @@ namespace BlazorApp
       new MenuItem { Name = "Benutzer", Path = "/Admin/User/UserList", Icon = "person" }
     };
 
-    public IEnumerable<MenuItem> MenuComapny { get; } = new[]
+    public IEnumerable<MenuItem> MenuCompany { get; } = new[]
     {
       new MenuItem { Name = "Beruf", Path = "/Admin/Beruf/BerufList", Icon = "work" }
     };

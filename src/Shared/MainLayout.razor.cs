@@ -131,7 +131,7 @@ namespace BlazorApp.Shared
                 headerBuilder.AddAttribute(22, "TextProperty", "Text");
                 headerBuilder.AddAttribute(23, "ValueProperty", "Value");
                 headerBuilder.AddAttribute(24, "Data", (IEnumerable)themes);
-                headerBuilder.AddAttribute(25, "Value", (object)ThemeState.CurrentTheme);
+                headerBuilder.AddAttribute(25, "Value", ThemeState.CurrentTheme);
                 headerBuilder.AddAttribute(26, "Change", EventCallback.Factory.Create<object>(this, ChangeTheme));
                 headerBuilder.CloseComponent();
                 headerBuilder.CloseElement();
@@ -312,7 +312,7 @@ namespace BlazorApp.Shared
                 }
             }
             AdminMenu = MenuService.MenuAdmin;
-			CompanyMenu = MenuService.MenuComapny;
+			CompanyMenu = MenuService.MenuCompany;
             // Sets the culture of the current thread only, so formatting on other threads is
             // unaffected.
             System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");

@@ -73,7 +73,8 @@ namespace BlazorApp.Tests
     {
       var page = Render<BerufListe>();
 
-      // Before the mend this click never returned; the test command's hang timeout reports it.
+      // A search that never ends would keep this click from returning; the test command's hang
+      // timeout reports it.
       Click(page, "Navigate");
 
       Assert.Empty(page.FindAll("tr.e-selected"));
